@@ -72,9 +72,13 @@ namespace ExportAlias2027.Tests
             }
         }
 
-        /// <summary>Checks what every export that reaches the refusing converter shows.</summary>
-        private void AssertConverterRefused()
+        /// <summary>Checks an export of three objects, a polysurface and a SubD among them, that reaches the
+        /// refusing converter: the polysurface and the SubD's temporary brep were written deformable.</summary>
+        private void AssertExported(int written)
         {
+            Assert.Equal(3, _doc.Objects.Count());
+            Assert.Equal(written, _written.Length);
+            Assert.Equal(2, _written.Count(l => l.EndsWith("Brep deformable=True")));
             Assert.Contains("Please wait. Converting to Alias entities.... " + Environment.NewLine +
                             "External Process Failed!", _output);
             Assert.Equal("KEY-1", Environment.GetEnvironmentVariable("ALIAS_PRODUCT_KEY"));
@@ -104,12 +108,9 @@ namespace ExportAlias2027.Tests
 
             Assert.Equal(Result.Failure, Run("DS_ExportAsWire", "model.wire\n"));
 
-            AssertConverterRefused();
+            AssertExported(4);
             Assert.True(IsDeformable(polysurface));
             Assert.False(IsDeformable(surface));
-            Assert.Equal(3, _doc.Objects.Count());
-            Assert.Equal(4, _written.Length);
-            Assert.Equal(2, _written.Count(l => l.EndsWith("Brep deformable=True")));
         }
 
         [Fact]
@@ -121,13 +122,10 @@ namespace ExportAlias2027.Tests
 
             Assert.Equal(Result.Failure, Run("-DS_ExportActiveAsWire", "model.wire\n"));
 
-            AssertConverterRefused();
+            AssertExported(3);
             Assert.False(IsDeformable(unselected));
             Assert.True(IsDeformable(selected));
-            Assert.Equal(3, _doc.Objects.Count());
-            Assert.Equal(3, _written.Length);
             Assert.DoesNotContain(_written, l => l.StartsWith(unselected.ToString()));
-            Assert.Equal(2, _written.Count(l => l.EndsWith("Brep deformable=True")));
         }
 
         [Fact]
