@@ -83,7 +83,6 @@ namespace Rhino.Commands
     {
         Success,
         Cancel,
-        Nothing,
         Failure,
         UnknownCommand
     }
@@ -120,14 +119,14 @@ namespace Rhino.PlugIns
             Paths.TryGetValue(pluginName, out var path) ? path : null;
 
         /// <summary>Loads a plug-in as Rhino does: creates its PlugIn class, then each of its commands.</summary>
-        public static bool LoadPlugIn(string path)
+        public static void LoadPlugIn(string path)
         {
             path = Path.GetFullPath(path);
             var assembly = Assembly.LoadFrom(path);
             var name = assembly.GetName().Name;
             if (Paths.ContainsKey(name))
             {
-                return true;
+                return;
             }
 
             Paths[name] = path;
@@ -143,8 +142,6 @@ namespace Rhino.PlugIns
                 var command = (Command)Activator.CreateInstance(type);
                 Command.Loaded[command.EnglishName] = command;
             }
-
-            return true;
         }
     }
 }
@@ -176,8 +173,6 @@ namespace Rhino.Geometry
         public enum ExtraordinaryVertexProcessOption
         {
             None,
-            LocalG1,
-            LocalG1x,
             LocalG2
         }
 
@@ -232,7 +227,7 @@ namespace Rhino.DocObjects
             Object = rhinoObject;
         }
 
-        public RhinoObject Object { get; }
+        internal RhinoObject Object { get; }
     }
 }
 
