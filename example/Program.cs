@@ -35,9 +35,10 @@ namespace ExportAlias2027.Example
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                if (line.Trim().Length > 0)
+                var command = line.Trim();
+                if (command.Length > 0)
                 {
-                    RhinoApp.WriteLine("{0}: {1}", line.Trim(), RhinoApp.ExecuteCommand(doc, line.Trim()));
+                    RhinoApp.WriteLine("{0}: {1}", command, RhinoApp.ExecuteCommand(doc, command));
                 }
             }
 

@@ -15,6 +15,7 @@ namespace ExportAlias2027.Tests
     public class CommandTests
     {
         private static readonly string LicenceFolder = Path.Combine(Path.GetTempPath(), "alias-licence");
+        private static readonly string Licence = Path.Combine(LicenceFolder, "alias.lic");
         private static readonly string TempFile = Path.GetTempPath() + "rhtoal.3dm";
         private readonly RhinoDoc _doc = RhinoDoc.Create(null);
         private string _output;
@@ -23,7 +24,7 @@ namespace ExportAlias2027.Tests
         public CommandTests()
         {
             LoadPlugIn();
-            Store("KEY-1", "2027", "network", Path.Combine(LicenceFolder, "alias.lic"));
+            Store("KEY-1", "2027", "network", Licence);
         }
 
         /// <summary>Loads ExportAlias2027.rhp as Rhino does, before any test uses its types.</summary>
@@ -176,8 +177,7 @@ namespace ExportAlias2027.Tests
         {
             Store("", "", "", "");
             var shown = new List<string>();
-            var licence = Path.Combine(LicenceFolder, "alias.lic");
-            using (AnswerDialog(shown, "OK", "KEY-1", "2027", "network", licence))
+            using (AnswerDialog(shown, "OK", "KEY-1", "2027", "network", Licence))
             {
                 Assert.Equal(Result.Cancel, Run("-DS_ExportAsWire", ""));
             }
@@ -186,9 +186,9 @@ namespace ExportAlias2027.Tests
             Assert.Equal("KEY-1", DS_ExportAsWire.Instance.AliasKey);
             Assert.Equal("2027", DS_ExportAsWire.Instance.AliasVer);
             Assert.Equal("network", DS_ExportAsWire.Instance.AliasTyp);
-            Assert.Equal(licence, DS_ExportAsWire.Instance.AliasPth);
+            Assert.Equal(Licence, DS_ExportAsWire.Instance.AliasPth);
             Assert.Equal("2027", Environment.GetEnvironmentVariable("ALIAS_PRODUCT_VERSION"));
-            Assert.Equal(licence, Environment.GetEnvironmentVariable("ALIAS_PRODUCT_LIC_PATH"));
+            Assert.Equal(Licence, Environment.GetEnvironmentVariable("ALIAS_PRODUCT_LIC_PATH"));
             Assert.StartsWith(LicenceFolder + Path.PathSeparator, Environment.GetEnvironmentVariable("PATH"));
 
             // The next run does not ask again: a window would be cancelled, and the command would fail.

@@ -43,7 +43,6 @@ namespace Rhino
     public class DocumentSaveEventArgs : EventArgs
     {
         public string FileName { get; internal set; }
-        public bool ExportSelected { get; internal set; }
     }
 
     public class RhinoDoc
@@ -60,8 +59,7 @@ namespace Rhino
             File.WriteAllLines(path, Objects
                 .Where(o => !options.WriteSelectedObjectsOnly || o.Selected)
                 .Select(o => $"{o.Id} {o.ObjectType}" + (o.Geometry is Brep b ? $" deformable={b.IsDeformable}" : "")));
-            EndSaveDocument?.Invoke(this,
-                new DocumentSaveEventArgs { FileName = path, ExportSelected = options.WriteSelectedObjectsOnly });
+            EndSaveDocument?.Invoke(this, new DocumentSaveEventArgs { FileName = path });
             return true;
         }
     }
