@@ -53,7 +53,7 @@ namespace ExportAlias2027
 
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
-            // 1. Check for settings and force entry if missing
+            // Check for settings and force entry if missing
             if (string.IsNullOrWhiteSpace(AliasKey) || string.IsNullOrWhiteSpace(AliasVer) ||
                 string.IsNullOrWhiteSpace(AliasTyp) || string.IsNullOrWhiteSpace(AliasPth))
             {
@@ -72,13 +72,13 @@ namespace ExportAlias2027
                 }
             }
 
-            // 2. Set Environment Variables for the child process
+            // Set Environment Variables for the child process
             System.Environment.SetEnvironmentVariable("ALIAS_PRODUCT_KEY", AliasKey);
             System.Environment.SetEnvironmentVariable("ALIAS_PRODUCT_VERSION", AliasVer);
             System.Environment.SetEnvironmentVariable("ALIAS_PRODUCT_LIC_TYPE", AliasTyp);
             System.Environment.SetEnvironmentVariable("ALIAS_PRODUCT_LIC_PATH", AliasPth);
 
-            // 3. Reposition path to front
+            // Reposition path to front
             EnvPathHelper.RepositionPathToFront(System.IO.Path.GetDirectoryName(AliasPth));
 
             string aliasExe = "3DMToAl_2027.exe";
