@@ -133,13 +133,13 @@ namespace ExportAlias2027
                 doc.Objects.Replace(surfaceRef, surfaceCopy);
             }
 
-            var settings2 = new ObjectEnumeratorSettings
+            var subdSettings = new ObjectEnumeratorSettings
             {
                 ObjectTypeFilter = ObjectType.SubD
             };
             var subd_ids = new List<Guid>();
             // convert SubDs into breps
-            foreach (RhinoObject obj in doc.Objects.GetObjectList(settings2))
+            foreach (RhinoObject obj in doc.Objects.GetObjectList(subdSettings))
             {
                 var subd = (SubD)obj.Geometry;
                 SubDToBrepOptions opt = SubDToBrepOptions.DefaultUnpacked;
