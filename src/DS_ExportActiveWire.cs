@@ -127,7 +127,7 @@ namespace ExportAlias2027
             {
                 var rc = RhinoGet.GetString("Alias File name", false, ref filename);
 
-                if ((rc != Result.Success))
+                if (rc != Result.Success)
                 {
                     return rc;
                 }
